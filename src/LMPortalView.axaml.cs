@@ -53,11 +53,11 @@ public partial class LMPortalView : UserControl
         }
     }
 
-    private TWDialogResult OnPromptForDeleteLicense(string message, string title, TWMessageBoxButtons buttons)
+    private async Task<TWDialogResult> OnPromptForDeleteLicense(string message, string title, TWMessageBoxButtons buttons)
     {
         try
         {
-            var result = ShowMessageBox(message, title, buttons);
+            var result = await ShowMessageBoxAsync(message, title, buttons);
             _logger?.LogInformation("User responded to delete license prompt: {Result}", result);
             return result;
         }
@@ -66,13 +66,6 @@ public partial class LMPortalView : UserControl
             _logger?.LogError(ex, "Error showing delete license prompt");
             return TWDialogResult.No; // Safe default
         }
-    }
-
-    private TWDialogResult ShowMessageBox(string message, string title, TWMessageBoxButtons buttons)
-    {
-        // For now, just return Yes as default
-        _logger?.LogInformation("Dialog would show: {Message}", message);
-        return TWDialogResult.Yes;
     }
 
     private async Task<TWDialogResult> ShowMessageBoxAsync(string message, string title, TWMessageBoxButtons buttons)
