@@ -133,15 +133,16 @@ public class PortalTests : IDisposable
     [AvaloniaFact]
     public async Task ClearLicenseDataAsksAndClearsOnlyOnYes()
     {
-        var window = Open(ExpiredLicense);
+        var window = Open("{ not json");
 
         await ClearAnswering(window, "No");
         Assert.True(File.Exists(_licensePath));
-        Assert.Equal("Expired", Rows(window)["Status:"]);
+        Assert.True(Label(window, "License Manager Faulted").IsEffectivelyVisible);
 
         await ClearAnswering(window, "Yes");
         Assert.False(File.Exists(_licensePath));
-        Assert.Equal("No license", Rows(window)["Status:"]);
+        Assert.False(Label(window, "License Manager Faulted").IsEffectivelyVisible);
+        Assert.True(Label(window, "Get A Trial License").IsEffectivelyVisible);
         Assert.Equal("License data cleared.", Sibling<TextBox>(window, "Status").Text);
     }
 
