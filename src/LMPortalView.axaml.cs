@@ -1,9 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Media;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using jalvoLor;
@@ -82,20 +85,20 @@ public partial class LMPortalView : UserControl
 
         var panel = new StackPanel
         {
-            Margin = new global::Avalonia.Thickness(20)
+            Margin = new Thickness(20)
         };
 
         var textBlock = new TextBlock
         {
             Text = message,
-            TextWrapping = global::Avalonia.Media.TextWrapping.Wrap,
-            Margin = new global::Avalonia.Thickness(0, 0, 0, 20)
+            TextWrapping = TextWrapping.Wrap,
+            Margin = new Thickness(0, 0, 0, 20)
         };
 
         var buttonPanel = new StackPanel
         {
-            Orientation = global::Avalonia.Layout.Orientation.Horizontal,
-            HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Right
+            Orientation = Orientation.Horizontal,
+            HorizontalAlignment = HorizontalAlignment.Right
         };
 
         // Starts as Cancel, so closing the window from its title bar returns Cancel.
@@ -104,14 +107,14 @@ public partial class LMPortalView : UserControl
         // Add buttons based on the requested button type
         if (buttons == TWMessageBoxButtons.YesNo || buttons == TWMessageBoxButtons.YesNoCancel)
         {
-            var yesButton = new Button { Content = "Yes", Width = 75, Margin = new global::Avalonia.Thickness(0, 0, 10, 0) };
+            var yesButton = new Button { Content = "Yes", Width = 75, Margin = new Thickness(0, 0, 10, 0) };
             yesButton.Click += (s, e) =>
             {
                 dialogResult = TWDialogResult.Yes;
                 window.Close();
             };
 
-            var noButton = new Button { Content = "No", Width = 75, Margin = new global::Avalonia.Thickness(0, 0, 10, 0) };
+            var noButton = new Button { Content = "No", Width = 75, Margin = new Thickness(0, 0, 10, 0) };
             noButton.Click += (s, e) =>
             {
                 dialogResult = TWDialogResult.No;
